@@ -10,11 +10,12 @@ var sfx = settings.AddFloatSetting(SoundSettings.SfxVolumeSettingsKey, 1f);
 var voice = settings.AddFloatSetting(SoundSettings.VoiceVolumeSettingsKey, 0.6f);
 var pushToTalk = settings.AddBoolSetting(SoundSettings.PushToTalkSettingsKey, false);
 
-// Called at once with the loaded value, then on each change.
-music.AddCallbackAndCallNow(value => Console.WriteLine($"{music.key} = {value}"));
-sfx.AddCallbackAndCallNow(value => Console.WriteLine($"{sfx.key} = {value}"));
-voice.AddCallbackAndCallNow(value => Console.WriteLine($"{voice.key} = {value}"));
-pushToTalk.AddCallbackAndCallNow(value => Console.WriteLine($"{pushToTalk.key} = {value}"));
+// Prints the loaded value at once, then each change.
+void Show<T>(Setting<T> setting) => setting.AddCallbackAndCallNow(value => Console.WriteLine($"{setting.key} = {value}"));
+Show(music);
+Show(sfx);
+Show(voice);
+Show(pushToTalk);
 
 music.SetValue(0.5f);
 sfx.SetValue(0.7f);
